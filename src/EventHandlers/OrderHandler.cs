@@ -10,14 +10,17 @@ using Clients.Reiss.Helpers;
 using Clients.Reiss.Interfaces;
 using Clients.Reiss.Models;
 using Clients.Reiss.Models.Order;
+using Plugin.App.Helpers;
 using Plugin.App.Models;
 using Plugin.Sdk.Attributes;
 using Plugin.Sdk.Interfaces;
 using Plugin.Sdk.Services;
+using ReactiveUI;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Screens;
 using Serilog;
 using Order = Clients.Reiss.Models.Order.Order;
+using IScreen = Resto.Front.Api.Data.Screens.IScreen;
 
 
 namespace Plugin.App.EventHandlers;

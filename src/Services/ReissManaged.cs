@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Clients.Reiss.Interfaces;
 using Plugin.App.Enums;
 using Plugin.App.EventHandlers;
+using Plugin.App.Extensions;
 using Plugin.App.Helpers;
 using Plugin.App.Interfaces;
 using Plugin.App.Models;
@@ -40,7 +41,7 @@ public class ReissManaged : IReissManaged
     private int _restartInProgress = 0;
     private DateTime _lastRestart = DateTime.MinValue;
 
-    private TimeSpan _watchdogDelay = 60.Seconds();
+    private TimeSpan _watchdogDelay = 60.ToSeconds();
 
     private string InstallerPath => GeneralConstantsService.InstallerPath(_integrationService.GetDataStorageDirectoryPath());
 

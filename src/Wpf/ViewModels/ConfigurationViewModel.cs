@@ -7,6 +7,7 @@ using Clients.Reiss.Exceptions;
 using Clients.Reiss.Interfaces;
 using Clients.Reiss.Models;
 using Plugin.App.Extensions;
+using Plugin.Sdk.Extensions;
 using Plugin.Sdk.Interfaces;
 using Plugin.Sdk.Models;
 using Plugin.Sdk.Services;

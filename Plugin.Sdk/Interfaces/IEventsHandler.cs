@@ -1,0 +1,6 @@
+namespace Plugin.Sdk.Interfaces;
+
+/// <summary>
+/// Обработчик событий плагина
+/// </summary>
+public interface IEventsHandler;
