@@ -1,0 +1,9 @@
+namespace Plugin.App.Wpf.Views;
+
+/// <summary>
+/// Окно управления Reiss (UI)
+/// </summary>
+public partial class MainView
+{
+    public MainView() => InitializeComponent();
+}
