@@ -199,7 +199,6 @@ public static class ProcessHelper
             process.Exited += (_, _) =>
             {
                 tsc.TrySetResult(new ProcessResult(process.ExitCode));
-                process.Dispose();
             };
         }
     }
