@@ -1,7 +1,12 @@
 using System;
 using System.IO;
+using System.IO.Pipes;
+using System.Linq;
 using System.Threading;
+using Clients.LocalChanel;
+using Clients.Reiss.Helpers;
 using Clients.Reiss.Models;
+using Clients.Reiss.Models.Order;
 using Newtonsoft.Json;
 using Plugin.App;
 using Plugin.App.EventHandlers;
@@ -17,17 +22,15 @@ namespace Plugin.Tests;
 public sealed class PluginHost : IDisposable
 {
     public static readonly Guid TerminalId = Guid.NewGuid();
-    private readonly string _directory = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-
     public PluginHost()
     {
-        Directory.CreateDirectory(_directory);
-        File.WriteAllText(Path.Combine(_directory, "reiss.json"),
+        var directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+        File.WriteAllText(Path.Combine(directory, "reiss.json"),
             JsonConvert.SerializeObject(new ReissConfiguration { Reiss = { Url = Reiss.Url, Token = "token" } }));
         Reiss.Statuses["GET installer"] = 0;
         PluginContext.Operations = Operations;
         PluginContext.Notifications = Notifications;
-        PluginContext.Integration = new IntegrationService(_directory);
+        PluginContext.Integration = new IntegrationService(directory);
         Plugin = new ReissPlugin();
     }
 
@@ -47,11 +50,25 @@ public sealed class PluginHost : IDisposable
         return registration;
     }
 
+    /// <summary>
+    /// What the Reiss (UI) app does when it opens an order: one JSON line on the plug-in's pipe
+    /// </summary>
+    public static void Open(Guid orderId, params string[] dishes)
+    {
+        using var pipe = new NamedPipeClientStream(".", PipeServer.PipeName, PipeDirection.Out);
+        pipe.Connect(1000);
+        using var writer = new StreamWriter(pipe);
+        writer.WriteLine(JsonConvert.SerializeObject(new ReissOrderHandler
+        {
+            OrderId = orderId,
+            Order = new() { Items = dishes.Select(name => new Dish { Name = name, Amount = 1 }).ToList() }
+        }));
+    }
+
     public void Dispose()
     {
         RxHandlers.RunReissApp.OnNext(false);
         Plugin.Dispose();
         Reiss.Dispose();
-        Directory.Delete(_directory, true);
     }
 }
