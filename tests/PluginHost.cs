@@ -22,6 +22,7 @@ namespace Plugin.Tests;
 public sealed class PluginHost : IDisposable
 {
     public static readonly Guid TerminalId = Guid.NewGuid();
+
     public PluginHost()
     {
         var directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
