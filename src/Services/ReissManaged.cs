@@ -87,6 +87,8 @@ public class ReissManaged : IReissManaged
 
             await WaitUntilHealthy(_runCts.Token);
 
+            _runCts.Token.ThrowIfCancellationRequested();
+
             SetState(ReissAppState.Running);
 
             RxHandlers.RunReissApp.OnNext(true);
@@ -94,7 +96,12 @@ public class ReissManaged : IReissManaged
         catch (Exception ex)
         {
             _logger.Error(ex, "RunApp failed");
-            SetState(ReissAppState.Failed);
+
+            // Запуск, отменённый StopApp, остаётся в состоянии Stopped
+            if (!_runCts.IsCancellationRequested)
+            {
+                SetState(ReissAppState.Failed);
+            }
         }
     }
 
