@@ -82,6 +82,7 @@ public class ConfigurationViewModel : ReactiveObject
                 case ErrorType.Conflict:
 
                     _logger?.Information("Configuration checking");
+                    _configurationView.Unlock();
                     _messageService.ShowYesNo(GeneralConstants.CONFIGURATION_INVALID, async () => await RegistrationTerminal());
 
                     break;
