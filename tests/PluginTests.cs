@@ -29,6 +29,11 @@ public class PluginTests
         var host = new PluginHost();
         Assert.Equal(2, host.Operations.Buttons.Count);
 
+        // A failed registration is tried again when Reiss (UI) is next reported running
+        host.Reiss.Statuses["POST registration"] = 500;
+        RxHandlers.RunReissApp.OnNext(true);
+        host.Reiss.Next("POST registration");
+        host.Reiss.Statuses.Remove("POST registration");
         Assert.Contains(PluginHost.TerminalId.ToString(), host.Run());
 
         host.Dispose();
@@ -68,6 +73,12 @@ public class PluginTests
 
         RxHandlers.RunReissApp.OnNext(false);
         Assert.ThrowsAny<Exception>(() => PluginHost.Open(Guid.NewGuid()));
+
+        // Running again: the screen is followed once, not once per run
+        host.Run();
+        host.Notifications.Screens.OnNext(new Screen());
+        Assert.Equal("DELETE order", host.Reiss.Next("DELETE"));
+        Assert.Equal("none", host.Reiss.Next("DELETE", 1000));
     }
 
     [Fact]
@@ -104,6 +115,17 @@ public class PluginTests
 
         var stop = managed.StopWatchdog();
         Assert.Same(stop, await Task.WhenAny(stop, Task.Delay(5000)));
+
+        // Stopped while starting: it stays stopped and the watchdog leaves it so
+        reiss.Statuses["GET installer"] = 0;
+        var stopped = new ReissManaged(Log.Logger, new ReissClient(new ReissConfiguration { Reiss = { Url = reiss.Url } }),
+            new IntegrationService(Path.GetTempPath()));
+        var run = stopped.RunApp();
+        await stopped.StopApp();
+        await run;
+        stopped.StartWatchdog();
+        Assert.False(SpinWait.SpinUntil(() => published.Count > 2, 1000));
+        await stopped.StopWatchdog();
     }
 
     [Fact]

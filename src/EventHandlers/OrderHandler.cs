@@ -32,6 +32,7 @@ namespace Plugin.App.EventHandlers;
 public class OrderHandler : IEventsHandler, IDisposable
 {
     private readonly CompositeDisposable _subscriptions = [];
+    private readonly CompositeDisposable _runSubscriptions = [];
     private readonly CancellationTokenSource _cts = new();
     private readonly ISubject<ReissOrderHandler> _orderSubject = new Subject<ReissOrderHandler>();
     private readonly INotificationService _notificationService;
@@ -40,6 +41,7 @@ public class OrderHandler : IEventsHandler, IDisposable
     private readonly ILogger _logger;
     private readonly CurrentScreenData _currentScreen;
     private IReissClient? _reissClient;
+    private ILifetimeScope? _clientScope;
     private bool _isStart;
 
     public OrderHandler(INotificationService notificationService, ILogger logger, IReissClient reissClient, RemoteConfigurationService<ReissConfiguration> configurationService, ILifetimeScope lifetimeScope, IPipeServer pipeServer)
@@ -64,7 +66,7 @@ public class OrderHandler : IEventsHandler, IDisposable
             .WhereNotNull()
             .Where(q => q.OrderId.Equals(_currentScreen?.OrderId ?? Guid.Empty))
             .Subscribe(OrderEventHandle)
-            .DisposeWith(_subscriptions);
+            .DisposeWith(_runSubscriptions);
     }
 
     /// <summary>
@@ -102,8 +104,9 @@ public class OrderHandler : IEventsHandler, IDisposable
             .Changed
             .Subscribe(conf =>
             {
-                var scope = _lifetimeScope.BeginLifetimeScope();
-                _reissClient = scope.Resolve<IReissClient>(
+                _clientScope?.Dispose();
+                _clientScope = _lifetimeScope.BeginLifetimeScope();
+                _reissClient = _clientScope.Resolve<IReissClient>(
                     new NamedParameter("configuration", conf));
 
                 _logger.Information("Configuration update — client Reiss re-create.");
@@ -119,7 +122,7 @@ public class OrderHandler : IEventsHandler, IDisposable
         _notificationService
             .ScreenChanged
             .Subscribe(ScreenChangeHandler)
-            .DisposeWith(_subscriptions);
+            .DisposeWith(_runSubscriptions);
     }
 
     /// <summary>
@@ -146,19 +149,20 @@ public class OrderHandler : IEventsHandler, IDisposable
         {
             if (isRunning)
             {
-                Observable.StartAsync(async token =>
+                Observable.StartAsync(async _ =>
                 {
-                    await _pipeServer.StartServer<ReissOrderHandler>(Callback, token: token);
+                    await _pipeServer.StartServer<ReissOrderHandler>(Callback, token: _cts.Token);
                     _reissClient!.Registration();
                     _logger.Information("Registration in service Reiss completed.");
                     SubscribeToOrderEvents();
                     SubscribeToScreenChange();
                     _logger.Information("Pipe server started.");
-                });
+                }).Wait();
             }
             else
             {
                 _pipeServer.StopServer();
+                _runSubscriptions.Clear();
                 _logger.Information("Pipe server stopped.");
             }
 
@@ -210,6 +214,8 @@ public class OrderHandler : IEventsHandler, IDisposable
     public void Dispose()
     {
         _subscriptions?.Dispose();
+        _runSubscriptions.Dispose();
+        _clientScope?.Dispose();
 
         if (!_cts.IsCancellationRequested)
         {
