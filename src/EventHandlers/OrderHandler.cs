@@ -19,7 +19,6 @@ using ReactiveUI;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Screens;
 using Serilog;
-using Order = Clients.Reiss.Models.Order.Order;
 using IScreen = Resto.Front.Api.Data.Screens.IScreen;
 
 
@@ -75,8 +74,7 @@ public class OrderHandler : IEventsHandler, IDisposable
     /// <param name="order">Обработчик заказа</param>
     private void OrderEventHandle(ReissOrderHandler order)
     {
-        Order orderResp = order.Order;
-        orderResp.Status =
+        order.Order.Status =
             _currentScreen.CurrentScreen switch
             {
                 IOrderEditScreen => OrderStatus.Order,
