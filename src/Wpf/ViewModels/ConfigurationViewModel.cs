@@ -99,8 +99,7 @@ public class ConfigurationViewModel : ReactiveObject
             _logger?.Error(e, "[{method}] SaveConfigurationAsync error.", nameof(SaveConfigurationAsync));
             _configurationView.Unlock();
 
-            var message = e.Message ?? "";
-            _messageService.ShowError($"{message}");
+            _messageService.ShowError(e.Message ?? "");
         }
     }
 
@@ -110,7 +109,7 @@ public class ConfigurationViewModel : ReactiveObject
         {
             _configurationView.Lock(GeneralConstants.TERMINAL_REGISTRATION);
             var terminal = await _reissClient.PostTerminalRegistration(_configurationService.Configuration.Reiss.Terminal, token: _configurationView.Token);
-            _configurationService!.Configuration.Reiss.Terminal = terminal;
+            _configurationService.Configuration.Reiss.Terminal = terminal;
 
             _configurationService.Save();
             _configurationView.Unlock();
@@ -124,8 +123,7 @@ public class ConfigurationViewModel : ReactiveObject
             _configurationView.Unlock();
             _logger?.Error(e, "Terminal registration error");
 
-            var message = e.Message ?? "";
-            _messageService.ShowErrorTransparency(message, GeneralConstants.TERMINAL_REGISTRATION_ERROR);
+            _messageService.ShowErrorTransparency(e.Message ?? "", GeneralConstants.TERMINAL_REGISTRATION_ERROR);
         }
     }
 
@@ -140,12 +138,12 @@ public class ConfigurationViewModel : ReactiveObject
 
         try
         {
-            var nm = new NotifyMessage
+            var notifyMessage = new NotifyMessage
             {
                 NotificationText = GeneralConstants.TERMINAL_CONFIGURATION_LOADING_OPEN
             };
 
-            nm.SendMessage(_configurationView.Token);
+            notifyMessage.SendMessage(_configurationView.Token);
 
             _logger?.Information("Send configuration");
 
