@@ -191,14 +191,14 @@ public static class ProcessHelper
     /// Задача, наследуюшая текущий процесс, для ожидания результата запуска.
     /// </summary>
     /// <param name="process">Процесс</param>
-    /// <param name="tsc">Задача</param>
-    private static void OnExitedTaskCompletionSource(this Process process, TaskCompletionSource<ProcessResult>? tsc)
+    /// <param name="tcs">Задача</param>
+    private static void OnExitedTaskCompletionSource(this Process process, TaskCompletionSource<ProcessResult>? tcs)
     {
-        if (tsc != null)
+        if (tcs != null)
         {
             process.Exited += (_, _) =>
             {
-                tsc.TrySetResult(new ProcessResult(process.ExitCode));
+                tcs.TrySetResult(new ProcessResult(process.ExitCode));
             };
         }
     }

@@ -417,9 +417,9 @@ public class ReissManaged : IReissManaged
     private async Task<bool> RunInstallerAsync(string path, bool requireAdmin)
     {
         _logger.Information("[{method}] Run installed reiss application", nameof(RunInstallerAsync));
-        var tsc = new TaskCompletionSource<ProcessResult>();
-        var process = ProcessHelper.CreateProcess(path, requireAdmin, true, tsc);
-        var result = await tsc.Task;
+        var tcs = new TaskCompletionSource<ProcessResult>();
+        var process = ProcessHelper.CreateProcess(path, requireAdmin, true, tcs);
+        var result = await tcs.Task;
         _logger.Information("[{method}] Install new reiss instants is {result}", nameof(RunInstallerAsync), result.Success);
         process.Dispose();
         return result.Success;
