@@ -3,9 +3,9 @@ namespace Plugin.App.Models;
 /// <summary>
 /// Модель результата процесса.
 /// </summary>
-public class ProcessResult(int ExitCode)
+public class ProcessResult(int exitCode)
 {
-    public bool Success => ExitCode == 0
+    public bool Success => exitCode == 0
                            ||
-                           ExitCode == 3010;
+                           exitCode == 3010;
 }
